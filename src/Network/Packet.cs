@@ -449,6 +449,10 @@ namespace PCCafeHostUI.Network
             return packet;
         }
 
+        public struct stPacketLogin
+        {
+        }
+
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public partial class PacketLogin : Packet
         {

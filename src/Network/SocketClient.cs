@@ -255,9 +255,8 @@ namespace PCCafeHostUI.Network
         }
 
         /// <summary>
-        /// A read of zero bytes means the peer closed the link. This handler still re-arms the
-        /// receive. WaitReceive only does so while Connected is true, so the receive loop stops
-        /// once the socket reports disconnected.
+        /// A read of zero bytes means the peer closed the link, so it disconnects as the failures
+        /// do; otherwise the chunk is queued and the receive re-armed.
         /// </summary>
         void AsyncReceive(IAsyncResult ar)
         {
@@ -286,7 +285,7 @@ namespace PCCafeHostUI.Network
 
             if (bytesRead <= 0)
             {
-                WaitReceive();
+                Disconnect();
                 return;
             }
 
@@ -380,9 +379,10 @@ namespace PCCafeHostUI.Network
                 int iProcessed = 0;
                 // SetPacketFromBuffer returns the packet length when a packet is complete, 0 when
                 // more bytes are needed, and a negative value when the data is malformed. A
-                // negative result makes the loop skip ahead to the next 0xFA 0xAF pair after the
-                // current offset, or to the end if there is none. Example: bad bytes at offset 0
-                // with 0xFA 0xAF at offset 7 resume parsing at 7.
+                // negative result makes the loop skip ahead to the next marker after the current
+                // offset, the bytes 0xCF 0xFA as SetProtocol writes 0xFACF, or to the end if there
+                // is none. Example: bad bytes at offset 0 with 0xCF 0xFA at offset 7 resume
+                // parsing at 7.
                 while ((m_iProcSize - iProcessed) >= Packet.PACKET_HEADER_SIZE)
                 {
                     byte[] tempBuffer = new byte[m_iProcSize - iProcessed];
@@ -402,7 +402,7 @@ namespace PCCafeHostUI.Network
                         int iNext = m_iProcSize;
                         for (int i = iProcessed + 1; i < m_iProcSize - 1; ++i)
                         {
-                            if (Buffer.GetByte(m_procBuffer, i) == 0xFA && Buffer.GetByte(m_procBuffer, i+1) == 0xAF)
+                            if (Buffer.GetByte(m_procBuffer, i) == 0xCF && Buffer.GetByte(m_procBuffer, i+1) == 0xFA)
                             {
                                 iNext = i;
                                 break;
@@ -534,13 +534,13 @@ namespace PCCafeHostUI.Network
                             // Saved credentials are wiped only when the ID or password is wrong.
                             // When a trial ID was already used, the ID is kept but auto-login is
                             // turned off.
-                            if (result == (int)Contexts.ErrorCode.PCCAFE_FAIL_WRONG_PASSWORD || result == (int)Contexts.ErrorCode.PCCAFE_FAIL_NOT_EXIST_ID)
+                            if (result == (int)Contexts.ErrorCode.RESULT_DB_LOGIN_PASSWORD_WRONG || result == (int)Contexts.ErrorCode.RESULT_DB_LOGIN_ID_NOT_EXIST)
                             {
                                 Config.Instance.PreviousLoginID = "";
                                 Config.Instance.AutoLogin = false;
                                 Config.Instance.LoginTempKey = "";
                             }
-                            if (result == (int)Contexts.ErrorCode.PCCAFE_FAIL_TRIAL_ID_USED)
+                            if (result == (int)Contexts.ErrorCode.RESULT_DB_LOGIN_TRIAL_ID_USED)
                             {
                                 Config.Instance.AutoLogin = false;
                                 Config.Instance.LoginTempKey = "";
@@ -654,7 +654,7 @@ namespace PCCafeHostUI.Network
                         if (result < 0)
                         {
                             // Not Login
-                            if(result == (int)Contexts.ErrorCode.PCCAFE_FAIL_NOT_LOGIN && curApp != null)
+                            if(result == (int)Contexts.ErrorCode.RESULT_NO_LOGIN && curApp != null)
                             {
                                 curApp.Dispatcher.Invoke(() =>
                                 {
@@ -748,7 +748,7 @@ namespace PCCafeHostUI.Network
                             }
 
                             // Not Login
-                            if (result == (int)Contexts.ErrorCode.PCCAFE_FAIL_NOT_LOGIN)
+                            if (result == (int)Contexts.ErrorCode.RESULT_NO_LOGIN)
                             {
                                 App curApp = Application.Current as App;
                                 if (curApp != null)

@@ -26,6 +26,9 @@ namespace PCCafeHostUI.Views
 		public pageCafeIPList()
         {
             InitializeComponent();
+
+			CAFE_LIST_ListBox.ItemsSource = PCCafeInfos.PCCafeInfoInstance.CafeList;
+			IP_List_ListBox.ItemsSource = PCCafeIPInfos.PCCafeIPInfoInstance.IPList;
 		}
 
 		private void OnLoaded(object sender, RoutedEventArgs e)

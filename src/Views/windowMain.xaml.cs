@@ -41,6 +41,10 @@ namespace PCCafeHostUI.Views
 
         private void OnClosing(object sender, CancelEventArgs e)
         {
+            // The parser thread is a foreground thread; the process ends only once it stops.
+            App curApp = (App)Application.Current;
+            if (curApp.m_socket != null)
+                curApp.m_socket.StopPacketParser();
         }
 
         public void SetHostStatus(object sender, EventArgs e)
