@@ -4,12 +4,12 @@ using System.Windows;
 namespace PCCafeHostUI.Contexts
 {
     /// <summary>
-    /// Process-wide state flags, shared between the socket threads and the UI. The lazy singleton
-    /// creation is not locked.
+    /// Process-wide state flags, shared between the socket threads and the UI. The one instance
+    /// is made with the class, so every thread sees the same one.
     /// </summary>
     class Auth
     {
-        static private Auth m_instance = null;
+        static private Auth m_instance = new Auth();
         static public Auth Instance
         {
             get

@@ -200,13 +200,18 @@ namespace PCCafeHostUI.Network
 
         /// <summary>
         /// Reads one value at m_ReadPos in host byte order and advances past it. A type not listed
-        /// here returns null and leaves the position unchanged.
+        /// here, or a value that the payload left after m_ReadPos can't hold, returns null and
+        /// leaves the position unchanged.
         /// </summary>
         public object ReadData(Type type, ushort MaxLength = 0)
         {
             object rt = null;
 
-            if (Buffer.ByteLength(bufferData) < m_ReadPos)
+            // Bytes the value takes: MaxLength chars of a string, MaxLength bytes of an array, or
+            // the size of a primitive type.
+            int length = type == typeof(string) ? MaxLength * 2 : type == typeof(Byte[]) ? MaxLength
+                : type.IsPrimitive ? Buffer.ByteLength(Array.CreateInstance(type, 1)) : 0;
+            if (Buffer.ByteLength(bufferData) - m_ReadPos < length)
             {
                 return rt;
             }

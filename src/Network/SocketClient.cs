@@ -104,8 +104,9 @@ namespace PCCafeHostUI.Network
 
         /// <summary>
         /// Starts an asynchronous connect and returns without waiting. A false return means an
-        /// attempt is already pending or BeginConnect threw. The handler is added to ConnectEvent
-        /// and fires once from AsyncConnect, which then clears all subscribers. Host must be a
+        /// attempt is already pending or BeginConnect threw. The handler is added to ConnectEvent,
+        /// taken off again if BeginConnect throws, and otherwise fires once from AsyncConnect,
+        /// which then clears all subscribers. Host must be a
         /// literal IPv4 address; IPAddress.Parse throws on anything else, outside the try.
         /// </summary>
         public bool Connect(string host, int port, EventHandler handler = null)
@@ -138,6 +139,7 @@ namespace PCCafeHostUI.Network
             }
             catch
             {
+                ConnectEvent -= handler;
                 return false;
             }
             // The pending stamp is set only after BeginConnect succeeds. If the callback fails

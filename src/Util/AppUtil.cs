@@ -36,13 +36,13 @@ namespace PCCafeHostUI.Util {
 					return "";
 				}
 
-				byte[] iv = new byte[16];
-				System.Array.Copy(encryptor.Key, 0, iv, 0, 16);
-				encryptor.IV = iv;
+				// A fresh random IV for every message; it goes out ahead of the ciphertext.
+				encryptor.GenerateIV();
 
 				ICryptoTransform enc = encryptor.CreateEncryptor(encryptor.Key, encryptor.IV);
 
 				using (MemoryStream ms = new MemoryStream()) {
+					ms.Write(encryptor.IV, 0, encryptor.IV.Length);
 					using (CryptoStream cs = new CryptoStream(ms, enc, CryptoStreamMode.Write)) {
 						using (StreamWriter sw = new StreamWriter(cs)) {
 							sw.Write(rawData);
@@ -76,13 +76,14 @@ namespace PCCafeHostUI.Util {
 					return "";
 				}
 
+				// The message's own IV comes first, as ComputeAES256Encrypt writes it.
 				byte[] iv = new byte[16];
-				System.Array.Copy(encryptor.Key, 0, iv, 0, 16);
+				System.Array.Copy(bytes, 0, iv, 0, 16);
 				encryptor.IV = iv;
 
 				ICryptoTransform dec = encryptor.CreateDecryptor(encryptor.Key, encryptor.IV);
 
-				using (MemoryStream ms = new MemoryStream(bytes)) {
+				using (MemoryStream ms = new MemoryStream(bytes, 16, bytes.Length - 16)) {
 					using (CryptoStream cs = new CryptoStream(ms, dec, CryptoStreamMode.Read)) {
 						using (StreamReader sr = new StreamReader(cs)) {
 							return sr.ReadToEnd();

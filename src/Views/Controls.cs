@@ -19,7 +19,7 @@ namespace PCCafeHostUI.Views
 
 			if (valueD - parameterD > 0)
 			{
-				return valueD + parameterD;
+				return valueD - parameterD;
 			}
 			else
 			{

@@ -235,6 +235,10 @@ namespace PCCafeHostUI.Views
 								strMessage += string.Format(res.GetString("Popup_Exception_Desc"), ex.Message, sourceLines);
 								MessageBox.Show(strMessage, strTitle, MessageBoxButton.OK, MessageBoxImage.Error);
 							}
+							// Once the popup is closed, start over from the connect check.
+							m_CurrentStatusMutex.WaitOne();
+							m_CurrentStatus = CHECK_STATUS.CHECK_CONNECT_SERVICE;
+							m_CurrentStatusMutex.ReleaseMutex();
 							break;
 					}
 				};

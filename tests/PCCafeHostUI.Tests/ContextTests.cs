@@ -81,6 +81,11 @@ namespace PCCafeHostUI.Tests
             string encrypted = AppUtil.ComputeAES256Encrypt("key", "로그인 정보 123");
             Assert.NotEqual("로그인 정보 123", encrypted);
             Assert.Equal("로그인 정보 123", AppUtil.ComputeAES256Decrypt("key", encrypted));
+
+            // Each message gets its own IV, so the same text never encrypts the same way twice.
+            string again = AppUtil.ComputeAES256Encrypt("key", "로그인 정보 123");
+            Assert.NotEqual(encrypted, again);
+            Assert.Equal("로그인 정보 123", AppUtil.ComputeAES256Decrypt("key", again));
         }
     }
 }

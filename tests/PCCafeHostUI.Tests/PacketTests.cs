@@ -29,6 +29,15 @@ namespace PCCafeHostUI.Tests
             Assert.Equal((int)Packet.PROTOCOL_ID.PROTOCOL_LOGIN, received.GetPacketProtocolID());
             Assert.Equal("cafe01", received.ReadData(typeof(string), 33));
             Assert.Equal(key, received.ReadData(typeof(string), 257));
+            // At the payload's end, or with fewer bytes left than a field needs, nothing is read.
+            Assert.Null(received.ReadData(typeof(int)));
+
+            Packet shortReply = new Packet();
+            shortReply.SetProtocol(Packet.PROTOCOL_ID.PROTOCOL_IP_DELETE);
+            shortReply.WriteData((short)-1);
+            received.SetPacketFromBuffer(shortReply.GetPacketBinary());
+            Assert.Null(received.ReadData(typeof(int)));
+            Assert.Equal((short)-1, received.ReadData(typeof(short)));
         }
 
         [Fact]
