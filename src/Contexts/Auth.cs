@@ -14,8 +14,6 @@ namespace PCCafeHostUI.Contexts
         {
             get
             {
-                if (m_instance == null)
-                    m_instance = new Auth();
                 return m_instance;
             } 
         }
