@@ -147,7 +147,7 @@ namespace PCCafeHostUI.Network
             m_header.Prefix = BitConverter.ToUInt16(bufferHeader, idx);
             idx += sizeof(UInt16);
 
-            m_header.Opt = (byte)bufferHeader[idx];
+            m_header.Opt = bufferHeader[idx];
             idx++;
 
             m_header.DataSize = BitConverter.ToUInt16(bufferHeader, idx);
@@ -333,7 +333,7 @@ namespace PCCafeHostUI.Network
             m_header.Prefix = 0xFACF; 
             Buffer.BlockCopy(BitConverter.GetBytes(m_header.Prefix), 0, bufferHeader, 0, sizeof(UInt16));
 
-            m_HeaderSize = 7;
+            m_HeaderSize = PACKET_HEADER_SIZE;
         }
 
         public void WriteData(bool data)
