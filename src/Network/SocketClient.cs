@@ -390,15 +390,15 @@ namespace PCCafeHostUI.Network
                     byte[] tempBuffer = new byte[m_iProcSize - iProcessed];
                     Buffer.BlockCopy(m_procBuffer, iProcessed, tempBuffer, 0, (m_iProcSize - iProcessed));
 
-                    int iTemp = 0;
+                    int iPacketSize = 0;
                     Packet packet = new Packet();
-                    iTemp = packet.SetPacketFromBuffer(tempBuffer);
+                    iPacketSize = packet.SetPacketFromBuffer(tempBuffer);
 
-                    if (iTemp == 0)
+                    if (iPacketSize == 0)
                     {
                         break;
                     }
-                    else if(iTemp < 0)
+                    else if(iPacketSize < 0)
                     {
                         // 패킷이 잘못 들어온 상황
                         int iNext = m_iProcSize;
@@ -416,7 +416,7 @@ namespace PCCafeHostUI.Network
                     else
                     {
                         PacketParsing(packet);
-                        iProcessed += iTemp;
+                        iProcessed += iPacketSize;
                     }
                 }
 
