@@ -52,24 +52,24 @@ namespace PCCafeHostUI.Views
 			if (selectedIP != null)
 			{
 				
-				ulong ipt = selectedIP.IPBytes;
-				ulong ipv = 0xFFFFFFFF;
+				ulong ip = selectedIP.IPBytes;
+				ulong cidr = 0xFFFFFFFF;
 				
 				App curApp = (App)Application.Current;
 
 				Network.Packet packet = new Network.Packet();
 				packet.SetProtocol(Network.Packet.PROTOCOL_ID.PROTOCOL_IP_DELETE);
 
-				packet.WriteData(ipt);
-				packet.WriteData(ipt);
-				packet.WriteData(ipv);
+				packet.WriteData(ip);
+				packet.WriteData(ip);
+				packet.WriteData(cidr);
 
 				curApp.m_socket.SendPacket(packet);
 
 			} // End Of if (selectedIP != null)
 
 			return;
-		} // End Of void OnItemDeletedButtonClick(object sender, RoutedEventArgs e)
+		} // End Of void OnItemDeleteButtonClick(object sender, RoutedEventArgs e)
 
 		private void OnClick_ButtonSendCSMail(object sender, RoutedEventArgs e)
 		{
