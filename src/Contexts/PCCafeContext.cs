@@ -66,7 +66,7 @@ namespace PCCafeHostUI.Contexts
                 this.list = list;
             }
         }
-        public event EventHandler CafeListUpdatEvent;
+        public event EventHandler CafeListUpdateEvent;
 
         public PCCafeInfo CurrentCafe
         {
@@ -76,7 +76,7 @@ namespace PCCafeHostUI.Contexts
                 m_currentCafe = value;
                 // Handlers get a list that holds only the new selection, or an empty list when the
                 // selection is cleared to null, not the full cafe list.
-                if (CafeListUpdatEvent != null)
+                if (CafeListUpdateEvent != null)
                 {
                     // A new list is built on each change, so a handler that keeps it is not
                     // affected by later selections.
@@ -85,7 +85,7 @@ namespace PCCafeHostUI.Contexts
                     {
                         list.Add(value);
                     }
-                    CafeListUpdatEvent(this, new CafeListUpdateEventArgs(list));
+                    CafeListUpdateEvent(this, new CafeListUpdateEventArgs(list));
                 }
             }
         }
@@ -148,12 +148,12 @@ namespace PCCafeHostUI.Contexts
 
         public void AddEventHandlerForPCCafeList(EventHandler handler)
         {
-            CafeListUpdatEvent += handler;
+            CafeListUpdateEvent += handler;
         }
 
         public void SubtractEventHandlerForPCCafeList(EventHandler handler)
         {
-            CafeListUpdatEvent -= handler;
+            CafeListUpdateEvent -= handler;
         }
 
 
@@ -236,7 +236,7 @@ namespace PCCafeHostUI.Contexts
                 this.list = list;
             }
         }
-        public event EventHandler CafeIPListUpdatEvent;
+        public event EventHandler CafeIPListUpdateEvent;
 
         public PCCafeIPInfo CurrentIP
         {
@@ -246,14 +246,14 @@ namespace PCCafeHostUI.Contexts
                 m_currentIP = value;
                 // Works like CurrentCafe: subscribers get a one-item list, or an empty one when
                 // the selection is null.
-                if (CafeIPListUpdatEvent != null)
+                if (CafeIPListUpdateEvent != null)
                 {
                     List<PCCafeIPInfo> list = new List<PCCafeIPInfo>();
                     if (value != null)
                     {
                         list.Add(value);
                     }
-                    CafeIPListUpdatEvent(this, new CafeIPListUpdateEventArgs(list));
+                    CafeIPListUpdateEvent(this, new CafeIPListUpdateEventArgs(list));
                 }
             }
         }
@@ -318,12 +318,12 @@ namespace PCCafeHostUI.Contexts
 
         public void AddEventHandlerForPCCafeIPList(EventHandler handler)
         {
-            CafeIPListUpdatEvent += handler;
+            CafeIPListUpdateEvent += handler;
         }
 
         public void SubtractEventHandlerForPCCafeIPList(EventHandler handler)
         {
-            CafeIPListUpdatEvent -= handler;
+            CafeIPListUpdateEvent -= handler;
         }
         #endregion
     }
